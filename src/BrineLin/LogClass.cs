@@ -1,0 +1,73 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Runtime.CompilerServices;
+
+namespace BrineLin
+{
+	public class LogClass
+	{
+		private static LogType logLevel = LogType.error;
+
+		/// <summary>
+		/// Fixed once per process, so every message from one run goes into the same log file.
+		/// </summary>
+		private static readonly string sStartTime = DateTime.Now.ToString("yyyy年MM月dd日-HH时mm分ss秒");
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static void DebugLog(string Mes)
+		{
+			// Only the lowest level (0) logs; any higher logLevel makes this return before
+			// touching the disk.
+			if ((int)logLevel > 0)
+			{
+				return;
+			}
+			string text = AppDomain.CurrentDomain.BaseDirectory + "Logs";
+			if (!Directory.Exists(text))
+			{
+				Directory.CreateDirectory(text);
+			}
+			string text2 = $"{text}\\Log_{sStartTime}.log";
+			// If another handle blocks opening the file, the message is dropped rather than
+			// waiting.
+			if (IsFileInUse(text2))
+			{
+				return;
+			}
+			try
+			{
+				StreamWriter streamWriter = new StreamWriter(text2, append: true, Encoding.Default);
+				streamWriter.WriteLine(Mes + "\r\n");
+				streamWriter.Flush();
+				streamWriter.Close();
+				streamWriter.Dispose();
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static bool IsFileInUse(string fileName)
+		{
+			bool result = true;
+			FileStream fileStream = null;
+			try
+			{
+				// OpenOrCreate creates an empty log file as a side effect of this check.
+				fileStream = new FileStream(fileName, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+				result = false;
+			}
+			catch
+			{
+				result = true;
+			}
+			finally
+			{
+				fileStream?.Close();
+			}
+			return result;
+		}
+	}
+}
