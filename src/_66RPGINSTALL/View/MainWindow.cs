@@ -618,7 +618,7 @@ namespace _66RPGINSTALL
 			shortcut_04.Save();
 
 			//帮助文件
-			IWshShortcut shortcut_03 = (IWshShortcut)shell.CreateShortcut(string.Format(@"{0}\{1}桌面工具\GM_Doc_2.5帮助文件.LNK", myStartMenu, DateTime.Now.Year));
+			IWshShortcut shortcut_03 = (IWshShortcut)shell.CreateShortcut(string.Format(@"{0}\{1}工具\GM_Doc_2.5帮助文件.LNK", myStartMenu, DateTime.Now.Year));
 			shortcut_03.WorkingDirectory = installPath;//工作目录
 			shortcut_03.TargetPath = installPath + "Data_Sever\\TALRIFENDoc_Sever.lnk";//目标路径
 			shortcut_03.WindowStyle = 1;
@@ -744,9 +744,9 @@ namespace _66RPGINSTALL
 					{
 						installPath += @"\";
 					}
-					if (!installPath.EndsWith("66RPG工具箱"))
+					if (!installPath.EndsWith(@"66RPG工具箱\"))
 					{
-						installPath += "66RPG工具箱";
+						installPath += @"66RPG工具箱\";
 					}
 					if (!Directory.Exists(installPath))
 					{
