@@ -37,11 +37,13 @@ namespace BrineLin
 			}
 			try
 			{
-				StreamWriter streamWriter = new StreamWriter(text2, append: true, Encoding.Default);
-				streamWriter.WriteLine(Mes + "\r\n");
-				streamWriter.Flush();
-				streamWriter.Close();
-				streamWriter.Dispose();
+				using (StreamWriter streamWriter = new StreamWriter(text2, append: true, Encoding.Default))
+				{
+					streamWriter.WriteLine(Mes + "\r\n");
+					streamWriter.Flush();
+					streamWriter.Close();
+					streamWriter.Dispose();
+				}
 			}
 			catch (Exception)
 			{

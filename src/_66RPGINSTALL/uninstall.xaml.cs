@@ -28,9 +28,9 @@ namespace _66RPGINSTALL
             }
             catch (Exception er)
             {
-                // Failures are only logged, so the button shows nothing when the entry cannot be
-                // removed.
+                // Failures are logged and shown, since the entry then stays in place.
                 LogClass.DebugLog(er.Message + Environment.NewLine + er.StackTrace);
+                System.Windows.MessageBox.Show(er.Message);
             }
         }
         /// <summary>

@@ -67,6 +67,10 @@ namespace _66RPGINSTALL
 		/// </summary>
 		private string installPath = "", installPathTemp = "";
 		private List<FileInfoData> checkResultList;
+		/// <summary>
+		/// 首个解压失败的异常
+		/// </summary>
+		private Exception unzipError;
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public MainWindow()
@@ -108,7 +112,7 @@ namespace _66RPGINSTALL
 				{
 					WebClass.JumpTo6RWeb(70); //跳转到Dotnet官网下载界面
 				}
-				Close();
+				Environment.Exit(0);
 			}
 		}
 
@@ -138,7 +142,7 @@ namespace _66RPGINSTALL
 		{
 			using (RegistryKey ndpKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).OpenSubKey(GlobalCache.DotNetkey))
 			{
-				if (ndpKey?.GetValue("Release") != null && int.TryParse(ndpKey.GetValue("Release").ToString(), out int release) && release >= 379893)
+				if (ndpKey?.GetValue("Release") != null && int.TryParse(ndpKey.GetValue("Release").ToString(), out int release) && release >= 528040)
 				{
 					return true;
 				}
@@ -266,7 +270,7 @@ namespace _66RPGINSTALL
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		void DownloadWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
-			if (e.Result.ToString() == "下载失败")
+			if (e.Error != null || e.Result.ToString() == "下载失败")
 			{
 				GlobalCache.Close("下载失败!\t请检查网络连接或者联系 LiMing QQ10000001", installPath);
 				return;
@@ -342,6 +346,7 @@ namespace _66RPGINSTALL
 			}
 			else
 			{
+				fileStream.SetLength(0);
 				tempSender.ReportProgress(0, "开始下载...");
 			}
 
@@ -477,6 +482,7 @@ namespace _66RPGINSTALL
 			lock (this)
 			{
 				mainViewModel.CurrentCount_Install++;
+				unzipError = unzipError ?? e.Result as Exception;
 			}
 
 			if (mainViewModel.CurrentCount_Install >= mainViewModel.FileCount)
@@ -493,7 +499,7 @@ namespace _66RPGINSTALL
 				//删除临时文件
 				GlobalCache.DeleteDir(installPathTemp);
 
-				if (e.Result is Exception ex)
+				if (unzipError is Exception ex)
 				{
 					GlobalCache.Close(ex.Message, installPath);
 				}
@@ -718,7 +724,7 @@ namespace _66RPGINSTALL
 				{
 					A_path += @"\";
 				}
-				if (!A_path.EndsWith("66RPG工具箱"))
+				if (!A_path.EndsWith(@"66RPG工具箱\"))
 				{
 					A_path += "66RPG工具箱";
 				}
