@@ -19,7 +19,7 @@ namespace BrineLin
 		{
 			// Only the lowest level (0) logs; any higher logLevel makes this return before
 			// touching the disk.
-			if ((int)logLevel > 0)
+			if (logLevel > LogType.error)
 			{
 				return;
 			}

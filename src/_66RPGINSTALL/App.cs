@@ -94,7 +94,7 @@ namespace _66RPGINSTALL {
 
         private void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
-            if (e.Exception is System.Runtime.InteropServices.COMException && (e.Exception as COMException).ErrorCode == -2147221040)
+            if (e.Exception is COMException comException && comException.ErrorCode == -2147221040)
             {
                 e.Handled = true;
                 return;

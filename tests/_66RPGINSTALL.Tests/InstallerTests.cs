@@ -23,7 +23,7 @@ namespace _66RPGINSTALL.Tests
 					DownLoadPath = @"C:\Games\Tools\"
 				};
 				GlobalCache.SaveEntity();
-				DownloadInfo loaded = (DownloadInfo)GlobalCache.LoadEntity();
+				DownloadInfo loaded = GlobalCache.LoadEntity();
 				Assert.Equal(@"C:\Games\Tools\", loaded.DownLoadPath);
 				Assert.Equal("abc", Assert.Single(loaded.FilesInfo).File_md5);
 

@@ -33,7 +33,7 @@ namespace _66RPGINSTALL.Models
 		/// <summary>
 		/// 读取缓存文件，不是 DownloadInfo 时返回 null
 		/// </summary>
-		public static object LoadEntity()
+		public static DownloadInfo LoadEntity()
 		{
 			try
 			{

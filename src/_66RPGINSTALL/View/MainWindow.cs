@@ -91,7 +91,7 @@ namespace _66RPGINSTALL
 
 			if (File.Exists(GlobalCache.DownloadFileInfoPath + GlobalCache.DownloadFileInfoName))
 			{
-				GlobalCache.DownloadInfo = (DownloadInfo)GlobalCache.LoadEntity();
+				GlobalCache.DownloadInfo = GlobalCache.LoadEntity();
 				if (GlobalCache.DownloadInfo == null
 					|| string.IsNullOrEmpty(GlobalCache.DownloadInfo.DownLoadPath) || GlobalCache.DownloadInfo.FilesInfo == null)
 				{
