@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using System.Runtime.CompilerServices;
 
 namespace BrineLin
 {
@@ -14,7 +13,6 @@ namespace BrineLin
 		/// </summary>
 		private static readonly string sStartTime = DateTime.Now.ToString("yyyy年MM月dd日-HH时mm分ss秒");
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void DebugLog(string Mes)
 		{
 			// Only the lowest level (0) logs; any higher logLevel makes this return before
@@ -50,7 +48,6 @@ namespace BrineLin
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool IsFileInUse(string fileName)
 		{
 			bool result = true;

@@ -72,7 +72,6 @@ namespace _66RPGINSTALL
 		/// </summary>
 		private Exception unzipError;
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public MainWindow()
 		{
 			mainViewModel = new MainViewModel();
@@ -119,7 +118,6 @@ namespace _66RPGINSTALL
 		/// <summary>
 		/// 轮播图
 		/// </summary>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		void RollImages(object sender, EventArgs e)
 		{
 			Dispatcher.Invoke(new Action(() =>
@@ -137,7 +135,6 @@ namespace _66RPGINSTALL
 		/// 检查.Net Framework支持库版本
 		/// </summary>
 		/// <returns></returns>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		bool CheckDotNetVersion()
 		{
 			using (RegistryKey ndpKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).OpenSubKey(GlobalCache.DotNetkey))
@@ -154,7 +151,6 @@ namespace _66RPGINSTALL
 		/// 拉取下载列表并记录文件数量与工具版本
 		/// </summary>
 		/// <returns></returns>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		bool Check_DownloadPackets()
 		{
 			checkResultList = GetDownloadInfo();
@@ -174,7 +170,6 @@ namespace _66RPGINSTALL
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		void DownloadPackets_DoWork(object sender, DoWorkEventArgs e)
 		{
 			if (sender is BackgroundWorker tempWorker)
@@ -260,14 +255,12 @@ namespace _66RPGINSTALL
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		void DownloadPackets_ProgressChanged(object sender, ProgressChangedEventArgs e)
 		{
 			mainViewModel.ProcessMsg = e.UserState.ToString();
 			mainViewModel.DownloadProcess = e.ProgressPercentage;
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		void DownloadWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			if (e.Error != null || e.Result.ToString() == "下载失败")
@@ -291,7 +284,6 @@ namespace _66RPGINSTALL
 		/// 拉取云端的橙光版本信息
 		/// </summary>
 		/// <returns></returns>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		List<FileInfoData> GetDownloadInfo()
 		{
 			List<FileInfoData> result = null;
@@ -330,7 +322,6 @@ namespace _66RPGINSTALL
 		/// <param name="tempSender"></param>
 		/// <param name="Md5">文件校验</param>
 		/// <returns></returns>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		bool DownloadFile(FileInfoData fileData, BackgroundWorker tempSender, bool Md5 = false)
 		{
 			long total = 0;
@@ -407,7 +398,6 @@ namespace _66RPGINSTALL
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void UpdataSpeed(object sender, EventArgs e)
 		{
 			lock (this)
@@ -422,7 +412,6 @@ namespace _66RPGINSTALL
 		/// </summary>
 		/// <param name="file_name"></param>
 		/// <param name="file_size"></param>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		void StartDecompression(string file_name, int file_size)
 		{
 			//告知用户正在解压
@@ -442,7 +431,6 @@ namespace _66RPGINSTALL
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		void UnzipWorker_DoWork(object sender, DoWorkEventArgs e)
 		{
 			if (sender is BackgroundWorker tempWorker)
@@ -465,7 +453,6 @@ namespace _66RPGINSTALL
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		void UnzipWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
 		{
 			mainViewModel.InstallProcess = e.ProgressPercentage;
@@ -476,7 +463,6 @@ namespace _66RPGINSTALL
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		void UnzipWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			lock (this)
@@ -521,7 +507,6 @@ namespace _66RPGINSTALL
 		/// </summary>
 		/// <param name="fileinfo"></param>
 		/// <param name="tempWorker"></param>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public void UnZipFile((string, int) fileinfo, BackgroundWorker tempWorker)
 		{
 			using (ZipInputStream zis = new ZipInputStream(File.OpenRead(installPathTemp + "\\" + fileinfo.Item1)))
@@ -593,7 +578,6 @@ namespace _66RPGINSTALL
 		/// <summary>
 		/// 在开始菜单、桌面生成快捷方式
 		/// </summary>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		void CreateShortcut()
 		{
 			string myStartMenu = Environment.GetFolderPath(Environment.SpecialFolder.StartMenu);
@@ -635,7 +619,6 @@ namespace _66RPGINSTALL
 		/// <summary>
 		/// 写入必备的注册表
 		/// </summary>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		void WriteRegistry()
 		{
 			try
@@ -695,7 +678,6 @@ namespace _66RPGINSTALL
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void Window_MouseMove(object sender, MouseEventArgs e)
 		{
 			if (e.LeftButton == MouseButtonState.Pressed)
@@ -709,7 +691,6 @@ namespace _66RPGINSTALL
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void ReviewButton_Click(object sender, RoutedEventArgs e)
 		{
 			e.Handled = true;
@@ -737,7 +718,6 @@ namespace _66RPGINSTALL
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void SetupButton_Click(object sender, RoutedEventArgs e)
 		{
 			e.Handled = true;
@@ -813,7 +793,6 @@ namespace _66RPGINSTALL
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void CompleteButton_Click(object sender, RoutedEventArgs e)
 		{
 			e.Handled = true;
@@ -830,7 +809,6 @@ namespace _66RPGINSTALL
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void CloseButton_Click(object sender, RoutedEventArgs e)
 		{
 			e.Handled = true;
@@ -843,14 +821,12 @@ namespace _66RPGINSTALL
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void MinButton_Click(object sender, RoutedEventArgs e)
 		{
 			e.Handled = true;
 			WindowState = WindowState.Minimized;
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void HelpLink_Click(object sender, RoutedEventArgs e)
 		{
 			e.Handled = true;
