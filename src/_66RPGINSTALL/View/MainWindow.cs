@@ -49,13 +49,13 @@ namespace _66RPGINSTALL
 		/// <summary>
 		/// 从1~0的动画效果
 		/// </summary>
-		private readonly DoubleAnimation da1to0 =
+		private readonly DoubleAnimation fadeOut =
 			new DoubleAnimation(1, 0, new Duration(TimeSpan.FromSeconds(1)));
 
 		/// <summary>
 		/// 从0.5~1的动画效果
 		/// </summary>
-		private readonly DoubleAnimation da0to1 =
+		private readonly DoubleAnimation fadeIn =
 			new DoubleAnimation(0.5, 1, new Duration(TimeSpan.FromSeconds(1)));
 
 		/// <summary>
@@ -122,12 +122,12 @@ namespace _66RPGINSTALL
 		{
 			Dispatcher.Invoke(new Action(() =>
 			{
-				images[ImageIndex++].BeginAnimation(OpacityProperty, da1to0);
+				images[ImageIndex++].BeginAnimation(OpacityProperty, fadeOut);
 				if (ImageIndex > 3)
 				{
 					ImageIndex = 0;
 				}
-				images[ImageIndex].BeginAnimation(OpacityProperty, da0to1);
+				images[ImageIndex].BeginAnimation(OpacityProperty, fadeIn);
 			}));
 		}
 
@@ -184,8 +184,8 @@ namespace _66RPGINSTALL
 				{
 					tempWorker.ReportProgress(0, "正在读取下载文件信息:  ");
 					bool isExist = false;
-					bool md5 = false;
-					bool md5_re = false;
+					bool sizeMatches = false;
+					bool md5Matches = false;
 
 					string fileName = installPathTemp + "\\" + item.File_name;
 
@@ -195,18 +195,18 @@ namespace _66RPGINSTALL
 						//下载文件校验一致后，增加下载文件完成个数
 						FileInfo tempFilesInfo = new FileInfo(fileName);
 
-						md5 = tempFilesInfo.Length == item.File_size;
+						sizeMatches = tempFilesInfo.Length == item.File_size;
 
 						if (GlobalCache.DownloadInfo.FilesInfo.Count > 0)
 						{
 							try
 							{
-								md5_re = GlobalCache.DownloadInfo.FilesInfo.Single(info_re => info_re.File_name == item.File_name)?.File_md5 == item.File_md5;
+								md5Matches = GlobalCache.DownloadInfo.FilesInfo.Single(info_re => info_re.File_name == item.File_name)?.File_md5 == item.File_md5;
 							}
 							catch { }
 						}
 
-						if (md5 && md5_re)
+						if (sizeMatches && md5Matches)
 						{
 							mainViewModel.CurrentCount_Download++;
 							isExist = true;
@@ -222,7 +222,7 @@ namespace _66RPGINSTALL
 
 						for (int i = 0; i < 3; i++)
 						{
-							if (DownloadFile(item, tempWorker, md5_re))
+							if (DownloadFile(item, tempWorker, md5Matches))
 							{
 								mainViewModel.CurrentCount_Download++;
 								e.Result = "下载完成";
@@ -230,7 +230,7 @@ namespace _66RPGINSTALL
 							}
 							else
 							{
-								md5_re = false;
+								md5Matches = false;
 								e.Result = "下载失败";
 								continue; //下载失败则开启下一次循环
 							}
@@ -294,10 +294,10 @@ namespace _66RPGINSTALL
 					Credentials = CredentialCache.DefaultCredentials
 				})
 				{
-					var htmlResult = webClient.DownloadData(GlobalCache.DownloadUrl);
-					if (htmlResult.Length >= 3)
+					var responseBytes = webClient.DownloadData(GlobalCache.DownloadUrl);
+					if (responseBytes.Length >= 3)
 					{
-						JObject responseData = (JObject)JsonConvert.DeserializeObject(Encoding.UTF8.GetString(htmlResult));
+						JObject responseData = (JObject)JsonConvert.DeserializeObject(Encoding.UTF8.GetString(responseBytes));
 						if (responseData?.Count > 0)
 						{
 							if (responseData["status"]?.ToString() == "1")
@@ -545,15 +545,14 @@ namespace _66RPGINSTALL
 						{
 							while (true)
 							{
-								int unZipCapacity = 4096;
-								byte[] data = new byte[unZipCapacity];
-								unZipCapacity = zis.Read(data, 0, data.Length);
-								if (unZipCapacity <= 0)
+								byte[] data = new byte[4096];
+								int bytesRead = zis.Read(data, 0, data.Length);
+								if (bytesRead <= 0)
 								{
 									break;
 								}
-								fileWriter.Write(data, 0, unZipCapacity);
-								nDataRead += unZipCapacity;
+								fileWriter.Write(data, 0, bytesRead);
+								nDataRead += bytesRead;
 								tempWorker.ReportProgress(((int)((nDataRead * 100.0) / fileinfo.Item2)), "解压中...");
 							}
 						}
@@ -644,8 +643,8 @@ namespace _66RPGINSTALL
 				{
 					if (winHelper.ReadREG("URL Protocol") == null)
 					{
-						byte[] randomBytes = new byte[0];
-						winHelper.WriteREG("URL Protocol", randomBytes, RegistryValueKind.None);
+						byte[] emptyValue = new byte[0];
+						winHelper.WriteREG("URL Protocol", emptyValue, RegistryValueKind.None);
 					}
 				}
 				//橙光注册表
