@@ -21,21 +21,21 @@ namespace BrineLin
 			{
 				return;
 			}
-			string text = AppDomain.CurrentDomain.BaseDirectory + "Logs";
-			if (!Directory.Exists(text))
+			string logFolder = AppDomain.CurrentDomain.BaseDirectory + "Logs";
+			if (!Directory.Exists(logFolder))
 			{
-				Directory.CreateDirectory(text);
+				Directory.CreateDirectory(logFolder);
 			}
-			string text2 = $"{text}\\Log_{sStartTime}.log";
+			string logFile = $"{logFolder}\\Log_{sStartTime}.log";
 			// If another handle blocks opening the file, the message is dropped rather than
 			// waiting.
-			if (IsFileInUse(text2))
+			if (IsFileInUse(logFile))
 			{
 				return;
 			}
 			try
 			{
-				using (StreamWriter streamWriter = new StreamWriter(text2, append: true, Encoding.Default))
+				using (StreamWriter streamWriter = new StreamWriter(logFile, append: true, Encoding.Default))
 				{
 					streamWriter.WriteLine(Mes + "\r\n");
 					streamWriter.Flush();

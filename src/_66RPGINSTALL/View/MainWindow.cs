@@ -331,8 +331,8 @@ namespace _66RPGINSTALL
 			if (File.Exists(pathSpec) && Md5)
 			{
 				total = fileStream.Length;
-				int temp = (int)(total * 100.0 / fileData.File_size);
-				tempSender.ReportProgress(temp, $"下载：{temp}%");
+				int percent = (int)(total * 100.0 / fileData.File_size);
+				tempSender.ReportProgress(percent, $"下载：{percent}%");
 				fileStream.Seek(total, SeekOrigin.Current);
 			}
 			else
@@ -355,21 +355,21 @@ namespace _66RPGINSTALL
 				//响应初始化配置
 				WebResponse res = httpWebRequest.GetResponse();
 				Stream httpWebStream = res.GetResponseStream();
-				byte[] @by = new byte[4096];
+				byte[] buffer = new byte[4096];
 
-				int osize;
-				while ((osize = httpWebStream.Read(@by, 0, @by.Length)) > 0)
+				int bytesRead;
+				while ((bytesRead = httpWebStream.Read(buffer, 0, buffer.Length)) > 0)
 				{
 					//写入本地文件
-					fileStream.Write(@by, 0, osize);
+					fileStream.Write(buffer, 0, bytesRead);
 					fileStream.Flush();//刷新缓存写入文件
 					lock (this)//加锁
 					{
-						downloadedBytes += osize;//计算下载速度
+						downloadedBytes += bytesRead;//计算下载速度
 					}
-					total += osize;
-					int n = (int)(total * 100.0 / fileData.File_size);
-					tempSender.ReportProgress(n, $"下载：{n}%");
+					total += bytesRead;
+					int percent = (int)(total * 100.0 / fileData.File_size);
+					tempSender.ReportProgress(percent, $"下载：{percent}%");
 				}
 				total = 0;
 				if (res != null)
@@ -513,23 +513,23 @@ namespace _66RPGINSTALL
 			{
 				ZipEntry zipEntry;
 				int nDataRead = 0;
-				string[] receive_path = fileinfo.Item1.Split('_');
+				string[] nameParts = fileinfo.Item1.Split('_');
 				string unZip_path = installPath;
 
-				if (receive_path[1] == "")
+				if (nameParts[1] == "")
 				{
 					unZip_path = unZip_path + GlobalCache.ToolVersion + "\\";
 				}
 
-				if (receive_path[2] == "")
+				if (nameParts[2] == "")
 				{
-					unZip_path = unZip_path + receive_path[0] + "\\";
+					unZip_path = unZip_path + nameParts[0] + "\\";
 				}
 
 				while ((zipEntry = zis.GetNextEntry()) != null)
 				{
 					string fileName = Path.GetDirectoryName(zipEntry.Name) + "\\" + Path.GetFileName(zipEntry.Name);
-					fileName = fileName.StartsWith(receive_path[0]) ? fileName.Substring(receive_path[0].Length + 1) : fileName;
+					fileName = fileName.StartsWith(nameParts[0]) ? fileName.Substring(nameParts[0].Length + 1) : fileName;
 					if (fileName != "" && !fileName.EndsWith("\\"))
 					{
 						string pathName = unZip_path + fileName;
@@ -590,10 +590,10 @@ namespace _66RPGINSTALL
 			shortcut.WindowStyle = 1;
 			shortcut.Save();
 
-			IWshShortcut shortcut_04 = (IWshShortcut)shell.CreateShortcut(string.Format(@"{0}\{1}桌面工具包.LNK", myStartMenu, DateTime.Now.Year));
-			shortcut_04.WorkingDirectory = targetPath;//工作目录
-			shortcut_04.TargetPath = targetPath + @"\" + GlobalCache.MainToolName;//目标路径
-			shortcut_04.WindowStyle = 1;
+			IWshShortcut startMenuShortcut = (IWshShortcut)shell.CreateShortcut(string.Format(@"{0}\{1}桌面工具包.LNK", myStartMenu, DateTime.Now.Year));
+			startMenuShortcut.WorkingDirectory = targetPath;//工作目录
+			startMenuShortcut.TargetPath = targetPath + @"\" + GlobalCache.MainToolName;//目标路径
+			startMenuShortcut.WindowStyle = 1;
 
 			if (Directory.Exists(myStartMenu + @"\66RPG桌面工具"))
 			{
@@ -604,15 +604,15 @@ namespace _66RPGINSTALL
 			{
 				Directory.CreateDirectory(string.Format(@"{0}\{1}工具", myStartMenu, DateTime.Now.Year));
 			}
-			shortcut_04.Save();
+			startMenuShortcut.Save();
 
 			//帮助文件
-			IWshShortcut shortcut_03 = (IWshShortcut)shell.CreateShortcut(string.Format(@"{0}\{1}工具\GM_Doc_2.5帮助文件.LNK", myStartMenu, DateTime.Now.Year));
-			shortcut_03.WorkingDirectory = installPath;//工作目录
-			shortcut_03.TargetPath = installPath + "Data_Sever\\TALRIFENDoc_Sever.lnk";//目标路径
-			shortcut_03.WindowStyle = 1;
-			shortcut_03.IconLocation = shortcut_03.TargetPath; //快捷键的图标
-			shortcut_03.Save();
+			IWshShortcut helpShortcut = (IWshShortcut)shell.CreateShortcut(string.Format(@"{0}\{1}工具\GM_Doc_2.5帮助文件.LNK", myStartMenu, DateTime.Now.Year));
+			helpShortcut.WorkingDirectory = installPath;//工作目录
+			helpShortcut.TargetPath = installPath + "Data_Sever\\TALRIFENDoc_Sever.lnk";//目标路径
+			helpShortcut.WindowStyle = 1;
+			helpShortcut.IconLocation = helpShortcut.TargetPath; //快捷键的图标
+			helpShortcut.Save();
 		}
 
 		/// <summary>
@@ -699,16 +699,16 @@ namespace _66RPGINSTALL
 			};
 			if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 			{
-				string A_path = dialog.SelectedPath;
-				if (!A_path.EndsWith(@"\"))
+				string selectedPath = dialog.SelectedPath;
+				if (!selectedPath.EndsWith(@"\"))
 				{
-					A_path += @"\";
+					selectedPath += @"\";
 				}
-				if (!A_path.EndsWith(@"66RPG工具箱\"))
+				if (!selectedPath.EndsWith(@"66RPG工具箱\"))
 				{
-					A_path += "66RPG工具箱";
+					selectedPath += "66RPG工具箱";
 				}
-				xpath.Text = A_path;
+				xpath.Text = selectedPath;
 			}
 		}
 
