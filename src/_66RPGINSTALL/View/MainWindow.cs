@@ -398,7 +398,7 @@ namespace _66RPGINSTALL
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		private void UpdataSpeed(object sender, EventArgs e)
+		private void UpdateSpeed(object sender, EventArgs e)
 		{
 			lock (this)
 			{
@@ -746,7 +746,7 @@ namespace _66RPGINSTALL
 						{
 							Interval = TimeSpan.FromSeconds(1)
 						};
-						timer.Tick += UpdataSpeed;
+						timer.Tick += UpdateSpeed;
 						timer.Start();
 
 						GlobalCache.KillMainProcess();
